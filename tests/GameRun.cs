@@ -16,11 +16,10 @@ namespace Drateto.Tests
     {
         public const float Frame = 1f / 60f;
 
-        public GameRun(string prefsPath = null)
+        public GameRun(string firstScene = null, string prefsPath = null)
         {
             PrefsPath = prefsPath ?? Path.Combine(Path.GetTempPath(), "drateto-tests", Guid.NewGuid() + ".prefs");
-            Engine.Start(PrefsPath);
-            Engine.Reported += Events.Add;
+            Engine.Start(PrefsPath, firstScene, Events.Add);
         }
 
         public string PrefsPath { get; }
