@@ -112,7 +112,7 @@ namespace Drateto.Tests
             Assert.False(navigation.TryFindPath(Vector2.zero, Vector2.up, false, 0f, path));
 
             navigation.AssignWalkableTilemap(floor);
-            path.Add(Vector3.zero);
+            path.Add(new Vector3());
             Assert.False(navigation.TryFindPath(Vector2.zero, Vector2.up, false, 0f, path));
             Assert.Empty(path);
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using Drateto.Example;
@@ -11,7 +12,7 @@ namespace Drateto.Tests
         public void TheConsoleHostPlaysFromTheMenuIntoTheMazeAndShowsIt()
         {
             var output = new StringWriter();
-            var host = new ConsoleHost(output, Path.Combine(Path.GetTempPath(), "drateto-tests", "host.prefs"));
+            var host = new ConsoleHost(output, Path.Combine(Path.GetTempPath(), "drateto-tests", Guid.NewGuid() + ".prefs"));
 
             foreach (string command in new[] { "click PlayButton", "wait 0.2", "look", "hold d 1", "look", "quit" })
             {

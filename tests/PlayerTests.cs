@@ -159,6 +159,11 @@ namespace Drateto.Tests
             Assert.Equal("altar_lit", GameRun.Find<SpriteRenderer>("Altar_1").sprite.name);
             Assert.Equal("АЛТАРЬ АКТИВИРОВАН  —  1/4", GameRun.Find<Text>("MessageText").text);
             Assert.Equal(1, GameRun.Find<RelicsController>().ActivatedAltarCount);
+
+            // The installed relic is used up: an altar that needs the same relic asks for it again.
+            GameRun.Find<RelicAltar>("Altar_2").Configure(0, null, null, null);
+            run.Use("Altar_2");
+            Assert.Equal("НУЖНА РЕЛИКВИЯ №1", GameRun.Find<Text>("PromptText").text);
         }
 
         [Fact]

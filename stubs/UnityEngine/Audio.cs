@@ -10,11 +10,9 @@ namespace UnityEngine
         {
         }
 
-        public float length { get; private set; }
-
         /// <summary>A clip of silence.</summary>
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, length = (float)lengthSamples / frequency };
+            new AudioClip { name = name };
     }
 
     public static class AudioListener
@@ -29,6 +27,7 @@ namespace UnityEngine
 
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
+        /// <summary>Not in Unity: lets a host show a paused source.</summary>
         public bool isPaused { get; private set; }
         public bool isPlaying => playing && !isPaused;
 

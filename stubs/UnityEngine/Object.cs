@@ -250,11 +250,7 @@ namespace UnityEngine
             set => localPositionValue = parentTransform is null ? value : value - parentTransform.position;
         }
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value, true);
-        }
+        public Transform parent => parentTransform;
 
         public Transform root => parentTransform is null ? this : parentTransform.root;
 
