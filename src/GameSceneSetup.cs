@@ -262,15 +262,13 @@ namespace DRATETO
                     switch (symbol)
                     {
                         case 'P':
-                            startPoint = Create("PlayerStart", anchors).transform;
-                            startPoint.position = position;
+                            startPoint = CreateAt("PlayerStart", position, anchors).transform;
                             break;
                         case 'X':
                             exitPoint = CreateSprite("Exit", position, anchors).transform;
                             break;
                         case 'C':
-                            spawnPoints.Add(Create("ItemSpawn", anchors).transform);
-                            spawnPoints[spawnPoints.Count - 1].position = position;
+                            spawnPoints.Add(CreateAt("ItemSpawn", position, anchors).transform);
                             break;
                         case 'A':
                             altarPositions.Add(position);
@@ -279,8 +277,7 @@ namespace DRATETO
                             shadowPositions.Add(position);
                             break;
                         case >= '1' and <= '4':
-                            relicPoints[symbol - '1'] = Create("ItemSpawn", anchors).transform;
-                            relicPoints[symbol - '1'].position = position;
+                            relicPoints[symbol - '1'] = CreateAt("ItemSpawn", position, anchors).transform;
                             break;
                     }
                 }
@@ -323,10 +320,16 @@ namespace DRATETO
 
         private static GameObject CreateSprite(string name, Vector3 position, Transform parent)
         {
-            GameObject spriteObject = Create(name, parent);
-            spriteObject.transform.position = position;
+            GameObject spriteObject = CreateAt(name, position, parent);
             spriteObject.AddComponent<SpriteRenderer>().sprite = BlankSprite(name);
             return spriteObject;
+        }
+
+        private static GameObject CreateAt(string name, Vector3 position, Transform parent)
+        {
+            GameObject placed = Create(name, parent);
+            placed.transform.position = position;
+            return placed;
         }
 
         private static GameObject Create(string name, Transform parent)
