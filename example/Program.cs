@@ -11,7 +11,8 @@ namespace Drateto.Example
     {
         public static void Main()
         {
-            string prefsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "drateto", "prefs.txt");
+            string dataFolder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
+            string prefsPath = Path.Combine(dataFolder, "drateto", "prefs.txt");
             var host = new ConsoleHost(Console.Out, prefsPath);
             string line;
             while (host.IsRunning && (line = Console.ReadLine()) != null)
