@@ -123,6 +123,7 @@ namespace DRATETO
             GameAudioController audio = CreateGameAudio(root.transform);
             Tilemap floor = Create("Floor", root.transform).AddComponent<Tilemap>();
             Tilemap walls = Create("Walls", root.transform).AddComponent<Tilemap>();
+            walls.gameObject.AddComponent<TilemapCollider2D>();
             MazeLayoutReferences layout = BuildLayout(floor, walls, root.transform, out List<Vector3> altarPositions, out List<Vector3> shadowPositions);
 
             var pickups = new RelicPickup[RelicsController.RelicCount];

@@ -20,7 +20,7 @@ namespace Drateto.Tests
             foreach ((Key key, int x, int y) in new[]
             {
                 (Key.W, 0, 1), (Key.UpArrow, 0, 1), (Key.S, 0, -1), (Key.DownArrow, 0, -1),
-                (Key.A, -1, 0), (Key.LeftArrow, -1, 0), (Key.D, 1, 0), (Key.RightArrow, 1, 0)
+                (Key.D, 1, 0), (Key.RightArrow, 1, 0), (Key.A, -1, 0), (Key.LeftArrow, -1, 0)
             })
             {
                 Vector3 before = GameRun.Player.position;
@@ -39,6 +39,21 @@ namespace Drateto.Tests
             Time.timeScale = 0f;
             run.Hold(Key.D, 1f);
             Assert.Equal(0, run.Count("sound footstep"));
+        }
+
+        [Fact]
+        public void MazeWallsStopThePlayerWithinItsRadiusOfTheFace()
+        {
+            var run = GameRun.InMaze();
+            run.RemoveShadows();
+
+            // The corridor from the start ends at the wall at x = 12; the body's radius is 0.35.
+            run.Hold(Key.D, 3f);
+            Assert.InRange(GameRun.Player.position.x, 11.55f, 11.65f);
+            Assert.Equal(11.5f, GameRun.Player.position.y, 0.01f);
+
+            run.Hold(Key.W, 3f);
+            Assert.InRange(GameRun.Player.position.y, 15.55f, 15.65f);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
-// Stand-in for the Unity engine (not Unity's code): 2D physics reduced to moving bodies and circle
-// contacts. There is no push-back: overlapping colliders only get their collision messages.
+// Stand-in for the Unity engine (not Unity's code): 2D physics reduced to moving bodies, circle
+// contacts and tilemap walls. A circle body moved with MovePosition stops at the walls; there is no
+// other push-back: overlapping colliders only get their collision messages.
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine.Tilemaps;
 
 namespace UnityEngine
 {
@@ -21,12 +23,31 @@ namespace UnityEngine
             targetPosition = position;
         }
 
-        internal void ApplyMove()
+        /// <summary>
+        /// Moves along x, then along y, keeping each part that leaves the body's circle clear of the
+        /// walls, so that a body pushing into a wall at an angle slides along it.
+        /// </summary>
+        internal void ApplyMove(List<Tilemap> walls)
         {
-            if (targetPosition.HasValue)
+            if (!targetPosition.HasValue)
             {
-                position = targetPosition.Value;
-                targetPosition = null;
+                return;
+            }
+
+            Vector2 target = targetPosition.Value;
+            targetPosition = null;
+            CircleCollider2D circle = GetComponent<CircleCollider2D>();
+            bool Clear(Vector2 point) =>
+                circle == null || !circle.enabled || !walls.Any(wall => wall.OverlapsCircle(point, circle.radius));
+
+            if (Clear(new Vector2(target.x, position.y)))
+            {
+                position = new Vector2(target.x, position.y);
+            }
+
+            if (Clear(new Vector2(position.x, target.y)))
+            {
+                position = new Vector2(position.x, target.y);
             }
         }
     }
@@ -83,14 +104,19 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Applies MovePosition, then sends OnCollisionEnter2D on first touch and OnCollisionStay2D
-        /// while touching, to both objects.
+        /// Applies MovePosition against the walls, then sends OnCollisionEnter2D on first touch and
+        /// OnCollisionStay2D while touching, to both objects.
         /// </summary>
         internal static void Simulate()
         {
+            List<Tilemap> walls = Engine.FindAll<TilemapCollider2D>(false)
+                .Where(wall => wall.enabled)
+                .Select(wall => wall.GetComponent<Tilemap>())
+                .Where(tilemap => tilemap != null)
+                .ToList();
             foreach (Rigidbody2D body in Engine.FindAll<Rigidbody2D>(false))
             {
-                body.ApplyMove();
+                body.ApplyMove(walls);
             }
 
             List<CircleCollider2D> colliders = Engine.FindAll<CircleCollider2D>(false).Where(c => c.enabled).ToList();

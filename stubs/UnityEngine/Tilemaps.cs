@@ -1,5 +1,7 @@
 // Stand-in for the Unity engine (not Unity's code): a tilemap of square cells of size 1, placed at its
-// object's position.
+// object's position. A TilemapCollider2D beside it makes its cells walls for bodies moved with
+// Rigidbody2D.MovePosition.
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -50,5 +52,32 @@ namespace UnityEngine.Tilemaps
 
         public Vector3 GetCellCenterWorld(Vector3Int position) =>
             transform.position + new Vector3(position.x + 0.5f, position.y + 0.5f, 0f);
+
+        /// <summary>Whether a circle there would overlap a cell that holds a tile.</summary>
+        internal bool OverlapsCircle(Vector2 center, float radius)
+        {
+            Vector3Int lowest = WorldToCell(new Vector3(center.x - radius, center.y - radius, 0f));
+            Vector3Int highest = WorldToCell(new Vector3(center.x + radius, center.y + radius, 0f));
+            for (int x = lowest.x; x <= highest.x; x++)
+            {
+                for (int y = lowest.y; y <= highest.y; y++)
+                {
+                    Vector3 corner = transform.position + new Vector3(x, y, 0f);
+                    var nearest = new Vector2(
+                        Math.Clamp(center.x, corner.x, corner.x + 1f),
+                        Math.Clamp(center.y, corner.y, corner.y + 1f));
+                    if (HasTile(new Vector3Int(x, y, 0)) && (nearest - center).sqrMagnitude < radius * radius)
+                    {
+                        return true;
+                    }
+                }
+            }
+
+            return false;
+        }
+    }
+
+    public sealed class TilemapCollider2D : Collider2D
+    {
     }
 }
