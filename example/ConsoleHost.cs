@@ -158,8 +158,8 @@ namespace Drateto.Example
         }
 
         /// <summary>
-        /// # is a wall tile, . a floor tile, * the guide line; an object with a visible sprite shows
-        /// as its name's first letter, listed after the map.
+        /// # is a tile of a tilemap with a collider (a wall), . any other tile, * the guide line; an
+        /// object with a visible sprite shows as its name's first letter, listed after the map.
         /// </summary>
         private static void DrawMaze(StringBuilder text, Tilemap[] tilemaps)
         {
@@ -168,6 +168,8 @@ namespace Drateto.Example
             int width = tilemaps.Max(map => map.cellBounds.xMax) - xMin;
             int height = tilemaps.Max(map => map.cellBounds.yMax) - yMin;
             char[][] rows = Enumerable.Range(0, height).Select(_ => new string(' ', width).ToCharArray()).ToArray();
+
+            bool IsWall(Tilemap map) => map.GetComponent<TilemapCollider2D>() != null;
 
             void Mark(Vector3 position, char symbol)
             {
@@ -184,11 +186,11 @@ namespace Drateto.Example
                 for (int x = xMin; x < xMin + width; x++)
                 {
                     var cell = new Vector3Int(x, y, 0);
-                    Tilemap tilemap = tilemaps.FirstOrDefault(map => map.HasTile(cell) && map.name.Contains("Wall"))
+                    Tilemap tilemap = tilemaps.FirstOrDefault(map => map.HasTile(cell) && IsWall(map))
                         ?? tilemaps.FirstOrDefault(map => map.HasTile(cell));
                     if (tilemap != null)
                     {
-                        Mark(tilemap.GetCellCenterWorld(cell), tilemap.name.Contains("Wall") ? '#' : '.');
+                        Mark(tilemap.GetCellCenterWorld(cell), IsWall(tilemap) ? '#' : '.');
                     }
                 }
             }
