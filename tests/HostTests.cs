@@ -22,7 +22,7 @@ namespace Drateto.Tests
             string printed = output.ToString();
             Assert.Matches(@"\[   0\.1\d\] scene SampleScene loaded", printed);
             Assert.Contains("#P..........#...#....R#", printed);
-            foreach (string shown in new[] { "R Relic_1", "A Altar_4", "L LootCrate_5", "S Shadow_2", "E Exit (48.5, 11.5)", "text RelicCounter: РЕЛИКВИИ: 0/4" })
+            foreach (string shown in new[] { "R Relic_1", "A Altar_4", "L LootCrate_5", "S Shadow_2", "E Exit (47.5, 11.5)", "text RelicCounter: РЕЛИКВИИ: 0/4" })
             {
                 Assert.Contains(shown, printed);
             }

@@ -54,6 +54,11 @@ namespace Drateto.Tests
 
             run.Hold(Key.W, 3f);
             Assert.InRange(GameRun.Player.position.y, 15.55f, 15.65f);
+
+            // The exit is a cell inside the maze's outer wall: walking on past it does not leave the maze.
+            GameRun.Player.position = GameObject.Find("Exit").transform.position;
+            run.Hold(Key.D, 1f);
+            Assert.InRange(GameRun.Player.position.x, 47.55f, 47.65f);
         }
 
         [Fact]

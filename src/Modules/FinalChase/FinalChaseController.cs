@@ -321,8 +321,8 @@ namespace DRATETO.Modules.FinalChase
             }
 
             BoundsInt bounds = floorTilemap.cellBounds;
-            // Only cells more than 14 units to the left of the player qualify, and none within 38
-            // units vertically of the player.
+            // Only cells more than 14 units to the left of the player qualify, and none more than 38
+            // units above or below the player.
             float leftBoundary = player.position.x - 14f;
             float verticalLimit = 38f;
 
