@@ -216,8 +216,7 @@ namespace DRATETO.Modules.Relics
             pickup.Collect();
             audioController?.PlayRelicPickup();
             UpdateCounter();
-            // The "/4" is a literal and has to be kept in step with RelicCount.
-            ShowMessage($"РЕЛИКВИЯ НАЙДЕНА  —  {collectedRelicCount}/4");
+            ShowMessage($"РЕЛИКВИЯ НАЙДЕНА  —  {collectedRelicCount}/{RelicCount}");
         }
 
         private void InstallRelic(RelicAltar altar)
@@ -251,13 +250,13 @@ namespace DRATETO.Modules.Relics
                 return;
             }
 
-            ShowMessage($"АЛТАРЬ АКТИВИРОВАН  —  {activatedAltarCount}/4");
+            ShowMessage($"АЛТАРЬ АКТИВИРОВАН  —  {activatedAltarCount}/{RelicCount}");
         }
 
         private void UpdateCounter()
         {
             if (counterText != null)
-                counterText.text = $"РЕЛИКВИИ: {collectedRelicCount}/4";
+                counterText.text = $"РЕЛИКВИИ: {collectedRelicCount}/{RelicCount}";
         }
 
         private void SetPrompt(string value)
