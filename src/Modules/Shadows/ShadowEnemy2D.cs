@@ -118,7 +118,7 @@ namespace DRATETO.Modules.Shadows
             }
 
             // Tests whether the shadow's own position is lit, not the player's.
-            bool playerExposedToLight = playerLamp != null
+            bool shadowExposedToLight = playerLamp != null
                 && playerLamp.IsPositionInsideLight(enemyRigidbody.position);
             // With a 3-unit light and the default buffer, the retreat goal is 3 + 1.4 = 4.4 units
             // from the player. Without a lamp it is a fixed 2.
@@ -129,7 +129,7 @@ namespace DRATETO.Modules.Shadows
             hasPath = navigation.TryFindPath(
                 enemyRigidbody.position,
                 playerTransform.position,
-                playerExposedToLight,
+                shadowExposedToLight,
                 retreatDistance,
                 currentPath);
 
