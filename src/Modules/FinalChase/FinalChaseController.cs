@@ -221,9 +221,9 @@ namespace DRATETO.Modules.FinalChase
                 float startingIntensity = globalDarknessLight.intensity;
                 // Eight steps of 0.08 s lerp from the current intensity to the target. Progress
                 // runs 0.125, 0.25 … 1.0, so the fade takes 0.64 s.
-                for (int pulse = 1; pulse <= 8; pulse++)
+                for (int step = 1; step <= 8; step++)
                 {
-                    float progress = pulse / 8f;
+                    float progress = step / 8f;
                     globalDarknessLight.intensity = Mathf.Lerp(startingIntensity, FinalDarknessIntensity, progress);
                     yield return new WaitForSeconds(0.08f);
                 }
